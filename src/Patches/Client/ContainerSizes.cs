@@ -1,0 +1,74 @@
+/*
+ * Resizes containers from a table keyed by prefab name before Container.Awake runs. The prefix
+ * hands each instance to a helper that scans ContainerData.ContainerSizes for an entry matching
+ * the object's name. On a match it overwrites m_width and m_height; containers with no match keep
+ * their prefab size.
+ */
+using HarmonyLib;
+using System;
+using System.Runtime.CompilerServices;
+using VRPCore.Data;
+using static VRPCore.Data.ContainerData;
+
+namespace VRPCore.Patches.Client
+{
+    internal class ContainerSizes
+    {
+        [HarmonyPatch(typeof(Container), nameof(Container.Awake))]
+        public static class ApplyContainerSizeChanges
+        {
+            /// <summary>
+            /// Prepares container sizes before the Container.Awake() method is called because that's when
+            /// the sizes are actually used to create the instances.
+            /// </summary>
+            /// <remarks>Extra comments below to explain the system, as it's pretty complex.</remarks>
+            /// <param name="__instance"></param>
+            private static void Prefix(ref Container __instance)
+            {
+                applyContainerSizes(__instance);
+            }
+
+            // HMMMMM, I set this to be PascalCase, but it didn't get changed in my refactor.
+            private static void applyContainerSizes(Container instance)
+            {
+                // The container prefab name (like "piece_chest").
+                var containerName = instance.name;
+                // The entry key of the matching container name in the list of container sizes,
+                // if there is a match, otherwise it's empty.
+                var containerBaseName = string.Empty;
+                // The container width and height for the chosen base-name, if there is one. (0, 0)
+                // if there is no match.
+                (int Width, int Height) newSize = default;
+
+                // Look at each container name and size in the dictionary and pick the entry
+                // whose key equals the container name.
+                foreach (var containerSize in ContainerData.ContainerSizes)
+                {
+                    // OrdinalIgnoreCase may be better suited when checking against hebrew characters (mentioned in
+                    // the GitHub readme as a possible issue), but this should be fine in English.
+                    if (containerName.Equals(containerSize.Key, StringComparison.Ordinal)
+                        && containerSize.Key.Length > containerBaseName.Length
+                    )
+                    {
+                        // The name test is an exact ordinal match, so at most one key can pass,
+                        // and the length check only stops an empty key from being chosen. For
+                        // example, an instance named "piece_chest" matches only the key
+                        // "piece_chest", while a name with any extra text matches nothing.
+                        containerBaseName = containerSize.Key;
+                        newSize = containerSize.Value;
+                    }
+                }
+
+                // Use the new sizes because we found a match and the current base name is not empty.
+                if (containerBaseName.Length > 0)
+                {
+                    // Now that we know that there's a match, set the instance to the configured size.
+                    instance.m_width = newSize.Width;
+                    // A match is signalled by the base-name length, not by the size, so a
+                    // configured size of (0, 0) is still applied.
+                    instance.m_height = newSize.Height;
+                }
+            }
+        }
+    }
+}
