@@ -11,10 +11,10 @@ public static class RpcHandlers
     public static void RPC_ValheimRoleplay_Version(ZRpc rpc, ZPackage pkg)
     {
         string version = pkg.ReadString();
-        VRPMod.ValheimRoleplayLogger.LogInfo("Version check, local: " + VRPMod.PluginVersion + ",  remote: " + version);
-        if (version != VRPMod.PluginVersion)
+        VRPMod.ValheimRoleplayLogger.LogInfo("Version check, local: " + VRPMod.ModVersion + ",  remote: " + version);
+        if (version != VRPMod.ModVersion)
         {
-            VRPMod.ConnectionError = $"VRPCore Installed: {VRPMod.PluginVersion}\n Needed: {version}";
+            VRPMod.ConnectionError = $"VRPCore Installed: {VRPMod.ModVersion}\n Needed: {version}";
             if (!ZNet.instance.IsServer())
                 return;
             

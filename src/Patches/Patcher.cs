@@ -7,6 +7,7 @@ using ValheimRoleplay.Patches;
 using VRPCore.Data;
 using VRPCore.Constants;
 using VRPCore.Patches.Wards;
+using VRPCore.Patches.Progression;
 using Logger = UnityEngine.Logger;
 
 namespace VRPCore.Patches;
@@ -19,7 +20,8 @@ class Patcher
         PrefabManager.OnPrefabsRegistered += DeathPatch.AddDeathStatuses;
         PrefabManager.OnPrefabsRegistered += PlantData.RegisterPlants;
         PrefabManager.OnPrefabsRegistered += RecipeData.RegisterMagicRecipes;
+        PrefabManager.OnPrefabsRegistered += SE_BiomeGate.AddBiomeGateSE;
         ItemManager.OnItemsRegistered += RecipeData.RegisterRecipes;
-        WardsPatch.Init();
+        WardHarmony.Init();
     }
 }

@@ -82,6 +82,9 @@ namespace VRPCore.Patches.Client
                 // Apply pending effects after a short delay
                 __instance.StartCoroutine(ApplyEffectsDelayed(__instance));
 
+                // Ask the server for this character's groups, recipes, pieces and skill caps
+                ZRoutedRpc.instance?.InvokeRoutedRPC(ZRoutedRpc.instance.GetServerPeerID(), "ServerGetClass", __instance.GetPlayerName());
+
                 // Listen for skillcap updates to be loaded
                 __instance.StartCoroutine(WaitForSkillCapsRoutine());
             }

@@ -3,6 +3,7 @@ using HarmonyLib;
 using Jotunn.Managers;
 using VRPCore.Patches.RPC;
 using VRPCore.Patches.Server;
+using VRPCore.Constants;
 
 namespace VRPCore.Patches.RPC;
 
@@ -34,6 +35,13 @@ internal class CustomRPC
             ZRoutedRpc.instance.Register<string>("ServerGetClass", ProfessionInitialization.RPC_GetClass);
             ZRoutedRpc.instance.Register("ServerResetKeys", AdminCommands.RPC_ResetKeys);
             ZRoutedRpc.instance.Register<string>("ServerBroadcast", Communication.RPC_Broadcast);
+            ZRoutedRpc.instance.Register<ZPackage>("VRPCoreRequestAdminSync", AdminCommands.RPC_AdminSync);
+            ZRoutedRpc.instance.Register<string, string, string, string>(ProfessionInitialization.ClientSetClass, ProfessionsRPC.RPC_SetClass);
+
+            if (ZNet.instance != null && ZNet.instance.IsServer())
+            {
+                ServerState.Refresh();
+            }
         }
     }
 }

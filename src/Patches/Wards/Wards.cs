@@ -32,6 +32,25 @@ internal class WardHarmony
     private static bool t_DoorAccessBypass = false;
     private static bool s_registered = false;
 
+    /// <summary>
+    /// Runs once per load from Patcher.Loader; a second call changes nothing. The admin-ward cache
+    /// is keyed by instance ids, so it starts empty.
+    /// </summary>
+    internal static void Init()
+    {
+        if (s_registered) return;
+        s_registered = true;
+        _adminWardCache.Clear();
+    }
+
+    /// <summary>
+    /// Sent to everybody after a ward's ZDO changed; each side refreshes that ward's status.
+    /// </summary>
+    internal static void RPC_MarkDirty(PrivateArea ward, long sender)
+    {
+        if (ward) ward.UpdateStatus();
+    }
+
         // Shared helper used by both paths
         private static bool IsInsideEnabledAdminWard(Vector3 point)
         {
@@ -145,6 +164,9 @@ internal class WardHarmony
                     RechargeWardRPC.RPC_AddPermitted(localWard, sender, playerID, playerName);
                 });
                 
+                __instance.m_nview.Unregister(nameof(WardHarmony.RPC_MarkDirty));
+                __instance.m_nview.Register(nameof(WardHarmony.RPC_MarkDirty), (long sender) => WardHarmony.RPC_MarkDirty(localWard, sender));
+
                 __instance.m_nview.Unregister("RPC_RemovePermittedPlayer");
                 __instance.m_nview.Register<long, string>("RPC_RemovePermittedPlayer", (long sender, long playerID, string playerName) =>
                 {

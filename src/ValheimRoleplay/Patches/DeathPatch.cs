@@ -20,7 +20,7 @@ using Jotunn.Managers;
 using UnityEngine;
 using VRPCore;
 using static VRPCore.VRPMod;
-using static VRPCore.Constants;
+using VRPCore.Constants;
 using static VRPCore.ItemHelperUtils;
 using static VRPCore.CharacterSync.CharacterSyncManager;
 
