@@ -223,6 +223,15 @@ namespace Jotunn.Managers
     }
 }
 
+namespace Jotunn
+{
+    /// <summary>Jotunn's plugin object, which the host loads before the mod as BepInEx would.</summary>
+    [BepInEx.BepInPlugin("com.jotunn.jotunn", "Jotunn", "2.20.0")]
+    public class Main : BepInEx.BaseUnityPlugin
+    {
+    }
+}
+
 // Namespaces the mod imports but takes no member from.
 namespace Jotunn.Utils { internal static class NamespaceAnchor { } }
 namespace Jotunn.Extensions { internal static class NamespaceAnchor { } }

@@ -1,4 +1,5 @@
-// Stand-in for the SimpleJson helper bundled with the game: hands on to System.Text.Json.
+// Stand-in for the SimpleJson helper bundled with the game: hands on to System.Text.Json. Text that is
+// not JSON of the asked type gives null, which is what the mod checks for.
 using System.Text.Json;
 
 namespace SimpleJson
@@ -7,6 +8,10 @@ namespace SimpleJson
     {
         private static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true, PropertyNameCaseInsensitive = true };
         public static string SerializeObject(object json) => JsonSerializer.Serialize(json, json?.GetType() ?? typeof(object), Options);
-        public static T DeserializeObject<T>(string json) => JsonSerializer.Deserialize<T>(json, Options);
+        public static T DeserializeObject<T>(string json)
+        {
+            try { return JsonSerializer.Deserialize<T>(json ?? "", Options); }
+            catch (JsonException) { return default; }
+        }
     }
 }

@@ -150,8 +150,19 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
-            if (type == typeof(RectTransform) && Components.FirstOrDefault(c => c.GetType() == typeof(Transform)) is Transform plain)
+            // UI components live on a RectTransform, which takes the plain Transform's place in the hierarchy.
+            if (Components.FirstOrDefault(c => c.GetType() == typeof(Transform)) is Transform plain &&
+                (type == typeof(RectTransform) || typeof(UI.Graphic).IsAssignableFrom(type) || type == typeof(Canvas)))
+            {
                 Components.Remove(plain);
+                var rect = new RectTransform { gameObject = this, position = plain.position };
+                Components.Insert(0, rect);
+                foreach (var child in plain.Children.ToList()) child.SetParent(rect);
+                var parent = plain.parent;
+                plain.SetParent(null);
+                rect.SetParent(parent);
+                if (type == typeof(RectTransform)) return rect;
+            }
             var component = (Component)Activator.CreateInstance(type, true);
             component.gameObject = this;
             Components.Add(component);
@@ -210,7 +221,8 @@ namespace UnityEngine
             Time.time += deltaTime;
             foreach (var mb in GameObject.All.Where(g => !g.Destroyed).SelectMany(g => g.Components).OfType<MonoBehaviour>().ToList())
             {
-                mb.GetType().GetMethod("Update", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(mb, null);
+                foreach (var frame in new[] { "FixedUpdate", "Update" })
+                    mb.GetType().GetMethod(frame, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(mb, null);
                 foreach (var c in mb.Running.ToList()) Step(c, mb);
             }
         }
@@ -228,13 +240,15 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs frames until no coroutine waits on a web request or the time is up.</summary>
+        /// <summary>Runs frames of 0.02 s, at least a game second's worth, until no coroutine runs or the real time is up.</summary>
         public static void RunUntilIdle(float seconds = 5f)
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);
-            do { Tick(0.02f); System.Threading.Thread.Sleep(5); }
-            while (DateTime.UtcNow < end && GameObject.All.SelectMany(g => g.Components).OfType<MonoBehaviour>()
-                       .Any(m => m.Running.Any(c => c.Routine.Current is Networking.UnityWebRequestAsyncOperation)));
+            for (int frame = 0; frame < 60 || (DateTime.UtcNow < end && GameObject.All.SelectMany(g => g.Components).OfType<MonoBehaviour>().Any(m => m.Running.Count > 0)); frame++)
+            {
+                Tick(0.02f);
+                System.Threading.Thread.Sleep(1);
+            }
         }
     }
 

@@ -1,7 +1,8 @@
 /*
  * Server side of the "ServerModerationLog" routed RPC: each line a client's ClientState queued is
- * a DbLog in JSON, posted to the local service with Api.LogInsert. A third death in a row (the
- * streak that ends in a vanilla death) also marks the character's whitelist entry as permadead.
+ * a DbLog in JSON, posted to the local service with Api.LogInsert. A death with a streak of three
+ * or more (the streak that ends in a vanilla death) also marks the character's whitelist entry as
+ * permadead.
  */
 using VRPCore.Constants;
 
@@ -9,7 +10,10 @@ namespace VRPCore.Patches.Server;
 
 public static class RoutedRpcManager
 {
-    public const string PermadeathAction = "Died (3)";
+    /// <summary>
+    /// DeathPatch logs each death with the action "Died (streak)".
+    /// </summary>
+    public const int PermadeathStreak = 3;
 
     public static void RPC_ServerModerationLog(long sender, string line)
     {
@@ -24,7 +28,8 @@ public static class RoutedRpcManager
 
         VRPMod.Instance.StartCoroutine(Api.LogInsert(log));
 
-        if (log.a == PermadeathAction && ServerState.FindWhitelist(log.p) is { } deadplayer)
+        if (log.a.StartsWith("Died (") && int.TryParse(log.a.Substring(6).TrimEnd(')'), out int streak) &&
+            streak >= PermadeathStreak && ServerState.FindWhitelist(log.p) is { } deadplayer)
         {
             VRPMod.Instance.StartCoroutine(Api.WhitelistPermadeath(deadplayer));
         }
