@@ -7,6 +7,8 @@ namespace Host;
 public class World
 {
     public Player Player;
+    public ZNet Server;
+    public ZNet Client;
 
     public static World Create()
     {
@@ -26,6 +28,9 @@ public class World
         ObjectDB.instance.m_items.Add(Item("Amber", "$item_amber", ItemDrop.ItemData.ItemType.Material));
         ObjectDB.instance.m_items.Add(Item("BarberKit", "$item_barberkit", ItemDrop.ItemData.ItemType.Consumable));
         ObjectDB.instance.m_items.Add(Item("SwordIron", "$item_sword_iron", ItemDrop.ItemData.ItemType.OneHandedWeapon));
+        ObjectDB.instance.m_items.Add(Item("Mushroom", "$item_mushroom", ItemDrop.ItemData.ItemType.Consumable));
+        ObjectDB.instance.m_items.Add(Item("BoneFragments", "$item_bonefragments", ItemDrop.ItemData.ItemType.Material));
+        ZNetScene.instance.m_prefabs.Add(new GameObject("Pickable_Mushroom", typeof(ZNetView), typeof(Pickable)));
         foreach (var piece in new[] { "replant_v2", "sapling_carrot", "guard_stone", "piece_workbench" })
             ZNetScene.instance.m_prefabs.Add(new GameObject(piece, typeof(ZNetView), typeof(Piece)));
         ZNetScene.instance.GetPrefab("sapling_carrot").AddComponent<Plant>();
@@ -53,7 +58,8 @@ public class World
         switch (step)
         {
             case "spawn":
-                new GameObject("MessageHud").AddComponent<MessageHud>().Start();
+                if (MessageHud.instance == null) new GameObject("MessageHud").AddComponent<MessageHud>().Start();
+                if (Player) Object.Destroy(Player.gameObject);
                 Player = new GameObject("Player", typeof(ZNetView)).AddComponent<Player>();
                 Player.m_playerName = "Astrid";
                 Player.m_playerID = 1;

@@ -29,10 +29,14 @@ public static class ServerState
         VRPMod.Instance.StartCoroutine(Api.ServerGetSkillcaps());
     }
 
+    /// <summary>
+    /// The callers' slots in DbLog's letters: player, steamid, item (or character), action,
+    /// creator (or reason), raw input (or position), by (last hit or prefab id) and level.
+    /// </summary>
     public static DbLog CreateLog(string steamname, string steamid, string charactername, string action,
         string reason, string inputdata, int level, string lasthit)
     {
-        return new DbLog { p = steamname, s = steamid, c = charactername, a = action, r = reason, i = inputdata, m = level, b = lasthit };
+        return new DbLog { p = steamname, s = steamid, i = charactername, a = action, c = reason, r = inputdata, b = lasthit, m = level };
     }
 
     public static void ServerModerationLog(string steamname, string steamid, string charactername, string action,

@@ -359,12 +359,12 @@ public class Player : Humanoid
     public GameObject GetHoverObject() => m_hovering;
     public Ship GetControlledShip() => m_controlledShip;
     public static void GetPlayersInRange(Vector3 point, float range, List<Player> players) =>
-        players.AddRange(s_players.Where(p => p && Vector3.Distance(p.transform.position, point) < range));
+        players.AddRange(GetAllPlayers().Where(p => Vector3.Distance(p.transform.position, point) < range));
     public long GetPlayerID() => m_playerID;
     public string GetPlayerName() => m_playerName;
     public override string GetHoverName() => m_playerName;
-    public static Player GetPlayer(long playerID) => s_players.FirstOrDefault(p => p.m_playerID == playerID);
-    public static List<Player> GetAllPlayers() => s_players;
+    public static Player GetPlayer(long playerID) => GetAllPlayers().FirstOrDefault(p => p.m_playerID == playerID);
+    public static List<Player> GetAllPlayers() { s_players.RemoveAll(p => !p); return s_players; }
 }
 
 /// <summary>A character's running status effects: copies of the templates that ObjectDB holds.</summary>

@@ -10,7 +10,13 @@ namespace UnityEngine
 {
     public class Object
     {
-        public string name { get; set; } = "";
+        private string _name = "";
+        /// <summary>A component's name is its GameObject's name, as in the engine.</summary>
+        public string name
+        {
+            get => this is Component c && c.gameObject != null ? c.gameObject.name : _name;
+            set { if (this is Component c && c.gameObject != null) c.gameObject.name = value; else _name = value; }
+        }
         internal object MemberwiseCopy() => MemberwiseClone();
         private static int _nextInstanceId = 1;
         private readonly int _instanceId = _nextInstanceId++;
