@@ -718,7 +718,7 @@ public class Door : MonoBehaviour, Interactable
     [NoInline(MethodImplOptions.NoInlining)]
     public bool Interact(Humanoid character, bool hold, bool alt)
     {
-        if (hold || !HaveKey(character)) return false;
+        if (hold || !PrivateArea.CheckAccess(transform.position) || (m_keyItem != null && !HaveKey(character))) return false;
         m_nview.GetZDO().Set("state", m_nview.GetZDO().GetInt("state") == 0 ? 1 : 0);
         return true;
     }
