@@ -657,8 +657,8 @@ public class Minimap : MonoBehaviour
     public float m_exploreInterval = 2f;
     public GameObject m_smallRoot = new GameObject("small");
     public GameObject m_largeRoot = new GameObject("large");
-    public void Explore(Vector3 p, float radius) => m_explored.Add(p);
-    public readonly List<Vector3> m_explored = new List<Vector3>();
+    public void Explore(Vector3 p, float radius) => m_explored.Add((p, radius));
+    public readonly List<(Vector3 position, float radius)> m_explored = new List<(Vector3 position, float radius)>();
 
     public void Awake() => instance = this;
 

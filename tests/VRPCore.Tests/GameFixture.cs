@@ -20,14 +20,16 @@ public class GameCollection : ICollectionFixture<GameFixture>
 
 public class GameFixture : IDisposable
 {
-    public readonly BackendServer Backend;
+    public BackendServer Backend;
     public readonly Host.World World;
 
     public GameFixture()
     {
-        Backend = new BackendServer(Path.Combine(AppContext.BaseDirectory, "seed.json")).Start();
+        StartBackend();
         World = Host.Program.Start(Path.Combine(Path.GetTempPath(), "VRPCoreTests-" + Guid.NewGuid().ToString("N"), "config"));
     }
+
+    public void StartBackend() => Backend = new BackendServer(Path.Combine(AppContext.BaseDirectory, "seed.json")).Start();
 
     public void Dispose() => Backend.Dispose();
 }

@@ -119,6 +119,24 @@ public class ClassSyncTests : GameTest
     }
 
     [Fact]
+    public void A_failed_fetch_keeps_what_the_server_had()
+    {
+        Game.Backend.Dispose();
+        try
+        {
+            ServerState.Refresh();
+            Unity.RunUntilIdle(3f);
+            Assert.Equal(3, ServerState.groups.Count);
+            Assert.Contains("Recipe_SwordIron", ServerState.recipesraw);
+            Assert.Contains(BepInEx.Logging.Logger.Lines, l => l.Contains("error in groups request"));
+        }
+        finally
+        {
+            Game.StartBackend();
+        }
+    }
+
+    [Fact]
     public void Server_state_holds_the_backend_tables()
     {
         Assert.Equal(3, ServerState.groups.Count);
