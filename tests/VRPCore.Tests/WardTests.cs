@@ -34,12 +34,12 @@ public class WardTests : GameTest
     }
 
     [Fact]
-    public void An_expired_ward_is_switched_off_and_logged_once()
+    public void Marking_an_expired_ward_dirty_switches_it_off_and_logs_once()
     {
         var ward = PlaceWard();
         ward.SetEnabled(true);
         ward.m_nview.GetZDO().Set("decaytimer", DateTime.UtcNow.AddDays(-(WardConfig.DefaultDecayDays + 1)).Ticks);
-        ward.UpdateStatus();
+        ward.m_nview.InvokeRPC(ZNetView.Everybody, "RPC_MarkDirty");
         ward.UpdateStatus();
         Assert.False(ward.IsEnabled());
         Assert.Single(LogsAfterSend("ward expired"));
