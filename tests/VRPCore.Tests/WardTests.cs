@@ -40,8 +40,8 @@ public class WardTests : GameTest
         ward.SetEnabled(true);
         ward.m_nview.GetZDO().Set("decaytimer", DateTime.UtcNow.AddDays(-(WardConfig.DefaultDecayDays + 1)).Ticks);
         ward.m_nview.InvokeRPC(ZNetView.Everybody, "RPC_MarkDirty");
-        ward.UpdateStatus();
         Assert.False(ward.IsEnabled());
+        ward.UpdateStatus();
         Assert.Single(LogsAfterSend("ward expired"));
         UnityEngine.Object.Destroy(ward.gameObject);
     }
