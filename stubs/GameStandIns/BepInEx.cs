@@ -86,15 +86,12 @@ namespace BepInEx.Logging
         public void LogWarning(object data) => Log(LogLevel.Warning, data);
         public void LogError(object data) => Log(LogLevel.Error, data);
         public void LogDebug(object data) => Log(LogLevel.Debug, data);
-        public void LogMessage(object data) => Log(LogLevel.Message, data);
-        public void LogFatal(object data) => Log(LogLevel.Fatal, data);
     }
 
     public static class Logger
     {
         /// <summary>Every line written, kept so a host or test can read what was logged.</summary>
         public static readonly List<string> Lines = new List<string>();
-        public static event Action<string> LineWritten;
 
         public static ManualLogSource CreateLogSource(string sourceName) => new ManualLogSource(sourceName);
 
@@ -103,7 +100,6 @@ namespace BepInEx.Logging
             var line = $"[{level,-7}:{source,10}] {data}";
             lock (Lines) Lines.Add(line);
             System.Console.WriteLine(line);
-            LineWritten?.Invoke(line);
         }
     }
 }
@@ -157,7 +153,6 @@ namespace BepInEx.Configuration
     public sealed class ConfigEntry<T> : ConfigEntryBase
     {
         private T _value;
-        public event EventHandler SettingChanged;
 
         internal ConfigEntry(ConfigFile file, ConfigDefinition definition, T defaultValue, ConfigDescription description)
             : base(file, definition, typeof(T), defaultValue, description) { _value = defaultValue; }
@@ -169,7 +164,6 @@ namespace BepInEx.Configuration
             {
                 if (Equals(_value, value)) return;
                 _value = value;
-                SettingChanged?.Invoke(this, EventArgs.Empty);
                 ConfigFile.OnSettingChanged();
             }
         }
@@ -183,8 +177,6 @@ namespace BepInEx.Configuration
         private readonly Dictionary<ConfigDefinition, ConfigEntryBase> _entries = new Dictionary<ConfigDefinition, ConfigEntryBase>();
         private readonly Dictionary<ConfigDefinition, string> _orphans = new Dictionary<ConfigDefinition, string>();
         public string ConfigFilePath { get; }
-        public bool SaveOnConfigSet { get; set; } = true;
-        public event EventHandler ConfigReloaded;
 
         public ConfigFile(string configPath, bool saveOnInit)
         {
@@ -228,7 +220,6 @@ namespace BepInEx.Configuration
                 if (_entries.TryGetValue(def, out var entry)) entry.SetSerializedValue(value);
                 else _orphans[def] = value;
             }
-            ConfigReloaded?.Invoke(this, EventArgs.Empty);
         }
 
         public void Save()
@@ -250,7 +241,7 @@ namespace BepInEx.Configuration
             File.WriteAllText(ConfigFilePath, sb.ToString());
         }
 
-        internal void OnSettingChanged() { if (SaveOnConfigSet) Save(); }
+        internal void OnSettingChanged() => Save();
     }
 
     internal static class TomlConvert

@@ -33,7 +33,6 @@ public class Piece : MonoBehaviour
     [NoInline(MethodImplOptions.NoInlining)]
     public void DropResources() { }
 
-    public long GetCreator() => m_creator;
 
     public class Requirement
     {
@@ -90,7 +89,6 @@ public class ItemDrop : MonoBehaviour
         public int m_quality = 1;
         public float m_durability = 100f;
         public string m_crafterName = "";
-        public long m_crafterID;
         public GameObject m_dropPrefab;
 
         public ItemData Clone() { var c = (ItemData)MemberwiseClone(); return c; }
@@ -158,8 +156,7 @@ public class EffectList
 public class CircleProjector : MonoBehaviour { public float m_radius; }
 public class ZSyncAnimation : MonoBehaviour
 {
-    public readonly Dictionary<string, bool> Bools = new Dictionary<string, bool>();
-    public void SetBool(string name, bool value) => Bools[name] = value;
+    public void SetBool(string name, bool value) { }
 }
 
 public class Chat : Terminal
@@ -226,7 +223,6 @@ public class Character : MonoBehaviour
     public ZNetView m_nview;
     public SEMan m_seman;
     public HitData m_lastHit;
-    public float m_health = 25f;
     public float m_maxAirAltitude;
     public bool m_groundContact;
     public float m_fallDamage;
@@ -251,8 +247,6 @@ public class Character : MonoBehaviour
     public SEMan GetSEMan() => m_seman;
     public virtual void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null) => MessageHud.instance?.ShowMessage(type, msg, amount, icon);
     public virtual string GetHoverName() => name;
-    public float GetHealth() => m_health;
-    public void SetHealth(float health) => m_health = health;
 }
 
 public class Humanoid : Character
@@ -278,7 +272,6 @@ public class Player : Humanoid
     public float m_timeSinceDeath = 999f;
     public bool m_intro;
     public bool m_pvp;
-    public string m_emote = "";
     public ZSyncAnimation m_zanim;
     public GameObject m_hovering;
     public Ship m_controlledShip;
@@ -355,7 +348,7 @@ public class Player : Humanoid
     public bool IsPVPEnabled() => m_pvp;
     public void SetPVP(bool enabled) => m_pvp = enabled;
     public void SetIntro(bool intro) => m_intro = intro;
-    public bool StartEmote(string emote, bool oneshot = true) { m_emote = emote; return true; }
+    public bool StartEmote(string emote, bool oneshot = true) => true;
     public GameObject GetHoverObject() => m_hovering;
     public Ship GetControlledShip() => m_controlledShip;
     public static void GetPlayersInRange(Vector3 point, float range, List<Player> players) =>
@@ -402,9 +395,8 @@ public class Inventory
     public int m_height;
     public readonly List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
 
-    public Action m_onChanged;
     public Inventory(string name, int w, int h) { _name = name; m_width = w; m_height = h; }
-    public void Changed() => m_onChanged?.Invoke();
+    public void Changed() { }
 
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
     public string GetName() => _name;
@@ -461,8 +453,7 @@ public class PlayerProfile
     public PlayerProfile(string name, long playerID) { _name = name; _playerID = playerID; }
     public string GetName() => _name;
     public long GetPlayerID() => _playerID;
-    public Vector3? m_logoutPoint;
-    public void SetLogoutPoint(Vector3 point) => m_logoutPoint = point;
+    public void SetLogoutPoint(Vector3 point) { }
 }
 
 public class Game : MonoBehaviour
@@ -471,8 +462,7 @@ public class Game : MonoBehaviour
     public PlayerProfile m_playerProfile;
     public bool m_firstSpawn = true;
     public float m_respawnIn = -1f;
-    public readonly Dictionary<PlayerStatType, float> m_playerStats = new Dictionary<PlayerStatType, float>();
-    public void IncrementPlayerStat(PlayerStatType stat, float amount = 1f) => m_playerStats[stat] = m_playerStats.GetValueOrDefault(stat) + amount;
+    public void IncrementPlayerStat(PlayerStatType stat, float amount = 1f) { }
     public void RequestRespawn(float delay, bool afterDeath = false) => m_respawnIn = delay;
 
     [NoInline(MethodImplOptions.NoInlining)]
@@ -809,7 +799,6 @@ public class TextViewer : MonoBehaviour
 
 public class PieceTable : MonoBehaviour
 {
-    public List<GameObject> m_pieces = new List<GameObject>();
 }
 
 public class Pickable : MonoBehaviour, Interactable

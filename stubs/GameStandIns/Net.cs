@@ -34,7 +34,6 @@ public struct ZDOID
     public uint ID;
     public ZDOID(long userID, uint id) { UserID = userID; ID = id; }
     public static ZDOID None => default;
-    public bool IsNone() => UserID == 0 && ID == 0;
 }
 
 public class ZPackage
@@ -66,7 +65,6 @@ public class ZPackage
 
     public byte[] GetArray() { m_writer.Flush(); return m_stream.ToArray(); }
     public void SetPos(int pos) => m_stream.Position = pos;
-    public int Size() { m_writer.Flush(); return (int)m_stream.Length; }
     public void Clear() { m_writer.Flush(); m_stream.SetLength(0); }
 
     /// <summary>Writes each value by its runtime type, as Invoke sends parameters.</summary>
@@ -164,9 +162,8 @@ public class ZNetPeer
     public ISocket m_socket;
     public long m_uid;
     public string m_playerName = "";
-    public ZDOID m_characterID;
 
-    public ZNetPeer(ISocket socket, bool server) { m_socket = socket; m_rpc = new ZRpc(socket); }
+    public ZNetPeer(ISocket socket) { m_socket = socket; m_rpc = new ZRpc(socket); }
 }
 
 public class ZNet : MonoBehaviour
@@ -215,8 +212,8 @@ public class ZNet : MonoBehaviour
     /// <summary>Connects a client ZNet to a server ZNet: both sides see a new connection.</summary>
     public static void Connect(ZNet server, ZNet client, string clientHost = "127.0.0.1")
     {
-        var serverSide = new ZNetPeer(new LocalSocket(clientHost), false);
-        var clientSide = new ZNetPeer(new LocalSocket("server"), true);
+        var serverSide = new ZNetPeer(new LocalSocket(clientHost));
+        var clientSide = new ZNetPeer(new LocalSocket("server"));
         serverSide.m_rpc.Remote = clientSide.m_rpc;
         clientSide.m_rpc.Remote = serverSide.m_rpc;
         serverSide.m_rpc.Owner = server;
@@ -284,7 +281,6 @@ public class ZNet : MonoBehaviour
     public bool IsDedicated() => Dedicated;
     public ZNetPeer GetPeer(long uid) => m_peers.FirstOrDefault(p => p.m_uid == uid);
     public ZNetPeer GetServerPeer() => Server ? null : m_peers.FirstOrDefault();
-    public List<ZNetPeer> GetPeers() => m_peers;
     public long GetUID() => Uid;
 }
 
@@ -400,7 +396,6 @@ public class ZRoutedRpc
 public static class ZDOVars
 {
     public static readonly int s_enabled = "enabled".GetStableHashCode();
-    public static readonly int s_creator = "creator".GetStableHashCode();
 }
 
 /// <summary>A networked object's stored values, keyed by the stable hash of their names.</summary>

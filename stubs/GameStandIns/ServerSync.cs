@@ -1,5 +1,5 @@
-// Stand-in for the ServerSync library: only the members the mod calls. Entries and synced values are
-// kept per ConfigSync; CustomSyncedValue raises ValueChanged whenever its value is set.
+// Stand-in for the ServerSync library: only the members the mod calls. Config entries are kept per
+// ConfigSync; CustomSyncedValue raises ValueChanged whenever its value is set.
 using System;
 using System.Collections.Generic;
 using BepInEx.Configuration;
@@ -8,16 +8,13 @@ namespace ServerSync
 {
     public class ConfigSync
     {
-        public static readonly List<ConfigSync> All = new List<ConfigSync>();
         public readonly string Name;
         public string DisplayName;
         public string CurrentVersion;
         public string MinimumRequiredVersion;
         internal readonly List<object> Entries = new List<object>();
-        internal readonly List<object> Values = new List<object>();
-        public ConfigEntryBase LockingEntry { get; private set; }
 
-        public ConfigSync(string name) { Name = name; All.Add(this); }
+        public ConfigSync(string name) { Name = name; }
 
         public SyncedConfigEntry<T> AddConfigEntry<T>(ConfigEntry<T> configEntry)
         {
@@ -28,14 +25,7 @@ namespace ServerSync
             return synced;
         }
 
-        public SyncedConfigEntry<T> AddLockingConfigEntry<T>(ConfigEntry<T> lockingConfig) where T : IConvertible
-        {
-            LockingEntry = lockingConfig;
-            return AddConfigEntry(lockingConfig);
-        }
-
-        /// <summary>Locked while the locking entry converts to a non-zero number.</summary>
-        public bool IsLocked => LockingEntry != null && Convert.ToInt32(LockingEntry.BoxedValue) != 0;
+        public SyncedConfigEntry<T> AddLockingConfigEntry<T>(ConfigEntry<T> lockingConfig) where T : IConvertible => AddConfigEntry(lockingConfig);
     }
 
     public class SyncedConfigEntry<T>
@@ -56,7 +46,6 @@ namespace ServerSync
         public CustomSyncedValue(ConfigSync configSync, string identifier, T value = default)
         {
             ConfigSync = configSync; Identifier = identifier; _value = value;
-            configSync.Values.Add(this);
         }
 
         public T Value

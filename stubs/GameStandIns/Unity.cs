@@ -83,10 +83,6 @@ namespace UnityEngine
             return c;
         }
 
-        public void StopCoroutine(Coroutine routine) => Running.Remove(routine);
-        public void StopAllCoroutines() => Running.Clear();
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { }
-        public void CancelInvoke() { }
     }
 
     public class YieldInstruction { }
@@ -107,8 +103,6 @@ namespace UnityEngine
         public Quaternion rotation { get; set; } = Quaternion.identity;
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Transform parent { get; private set; }
-        public int childCount => Children.Count;
-        public Transform GetChild(int index) => Children[index];
         public Transform Find(string n) => Children.FirstOrDefault(c => c.gameObject.name == n);
         public void SetParent(Transform p, bool worldPositionStays = true)
         {
@@ -116,7 +110,6 @@ namespace UnityEngine
             parent = p;
             p?.Children.Add(this);
         }
-        public void SetAsLastSibling() { }
         public IEnumerator GetEnumerator() => Children.GetEnumerator();
     }
 
@@ -126,8 +119,6 @@ namespace UnityEngine
         public Vector2 anchorMax { get; set; }
         public Vector2 offsetMin { get; set; }
         public Vector2 offsetMax { get; set; }
-        public Vector2 sizeDelta { get; set; }
-        public Vector2 anchoredPosition { get; set; }
         public Vector2 pivot { get; set; }
     }
 
@@ -150,7 +141,6 @@ namespace UnityEngine
         public Transform transform => (Transform)Components.First(c => c is Transform);
         public GameObject gameObject => this;
         public bool activeSelf => _active;
-        public bool activeInHierarchy => _active;
         public int layer { get; set; }
         public void SetActive(bool value) => _active = value;
 
@@ -268,8 +258,6 @@ namespace UnityEngine
     {
         public static float deltaTime { get; set; } = 0.02f;
         public static float time { get; set; }
-        public static float realtimeSinceStartup => time;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -278,8 +266,6 @@ namespace UnityEngine
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
-        public static bool isBatchMode { get; set; } = true;
-        public static void Quit() { }
         internal static void Raise(string text, LogType type) => logMessageReceived?.Invoke(text, "", type);
     }
 
@@ -323,13 +309,9 @@ namespace UnityEngine
         public static float Abs(float f) => Math.Abs(f);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = t * t * (3f - 2f * t); return from + (to - from) * t; }
         public static float MoveTowards(float current, float target, float maxDelta) =>
             Math.Abs(target - current) <= maxDelta ? target : current + Math.Sign(target - current) * maxDelta;
         public static bool Approximately(float a, float b) => Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), 1E-45f * 8f);
-        public static int RoundToInt(float f) => (int)Math.Round(f);
-        public static int FloorToInt(float f) => (int)Math.Floor(f);
-        public static int CeilToInt(float f) => (int)Math.Ceiling(f);
     }
 
     public struct Vector2
@@ -381,7 +363,6 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color clear => new Color(0, 0, 0, 0);
         public static Color white => new Color(1, 1, 1, 1);
-        public static Color black => new Color(0, 0, 0, 1);
         public static Color red => new Color(1, 0, 0, 1);
         public static Color Lerp(Color a, Color b, float t)
         {
@@ -406,8 +387,6 @@ namespace UnityEngine
             this.width = width; this.height = height; _pixels = new Color[width * height];
         }
         public void SetPixel(int x, int y, Color c) => _pixels[y * width + x] = c;
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
-        public void SetPixels(Color[] colors) => Array.Copy(colors, _pixels, Math.Min(colors.Length, _pixels.Length));
         public void Apply() { }
     }
 
@@ -420,7 +399,7 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public struct MainModule { public Color startColor { get; set; } public float startSize { get; set; } }
+        public struct MainModule { public float startSize { get; set; } }
         public MainModule main => new MainModule();
     }
 
@@ -444,7 +423,6 @@ namespace UnityEngine.UI
     {
         public Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
-        public RectTransform rectTransform => (RectTransform)gameObject.GetComponent<RectTransform>();
     }
 
     public class Image : Graphic
@@ -452,7 +430,6 @@ namespace UnityEngine.UI
         public enum Type { Simple, Sliced, Tiled, Filled }
         public Sprite sprite { get; set; }
         public Type type { get; set; }
-        public bool preserveAspect { get; set; }
     }
 
     public class CanvasScaler : Behaviour

@@ -192,7 +192,7 @@ public class ModListTests : GameTest
         var client = new GameObject("Other").AddComponent<ZNet>();
         client.Setup(server: false);
         client.MakeCurrent();
-        client.m_peers.Add(new ZNetPeer(null, true));
+        client.m_peers.Add(new ZNetPeer(null));
         BepInEx.Bootstrap.Chainloader.PluginInfos["some.cheat"] = null;
         try
         {

@@ -44,7 +44,7 @@ public class HandshakeTests : GameTest
     {
         var server = Game.World.Server;
         var serverSide = server.m_peers.Single();
-        var intruder = new ZNetPeer(serverSide.m_socket, false);
+        var intruder = new ZNetPeer(serverSide.m_socket);
         var pkg = new ZPackage();
         pkg.Write(4242L);
         pkg.Write("Intruder");
@@ -54,7 +54,7 @@ public class HandshakeTests : GameTest
         Assert.Equal(0L, intruder.m_uid);
         Assert.DoesNotContain(server.m_peers, p => p.m_uid == 4242L);
 
-        var leaving = new ZNetPeer(serverSide.m_socket, false);
+        var leaving = new ZNetPeer(serverSide.m_socket);
         RpcHandlers.ValidatedPeers.Add(leaving.m_rpc);
         server.Disconnect(leaving);
         Assert.DoesNotContain(leaving.m_rpc, RpcHandlers.ValidatedPeers);
