@@ -50,6 +50,13 @@ public class VRPMod : BaseUnityPlugin
     private readonly Harmony _harmony = new(ModGUID);
 
     /// <summary>
+    /// Held for the plugin's life: a watcher nothing references is collected and raises no more
+    /// events.
+    /// </summary>
+    private FileSystemWatcher _configWatcher = null!;
+    private FileSystemWatcher _yamlWatcher = null!;
+
+    /// <summary>
     /// The minimum required version and the current version are the same value, so a peer on an
     /// older version fails ServerSync's check.
     /// </summary>
@@ -224,7 +231,7 @@ public class VRPMod : BaseUnityPlugin
     {
         // Watches only the plugin's cfg file; SynchronizingObject makes the events run on Unity's
         // main thread rather than a thread-pool thread.
-        FileSystemWatcher watcher = new(Paths.ConfigPath, ConfigFileName);
+        FileSystemWatcher watcher = _configWatcher = new(Paths.ConfigPath, ConfigFileName);
         watcher.Changed += ReadConfigValues;
         watcher.Created += ReadConfigValues;
         watcher.Renamed += ReadConfigValues;
@@ -239,7 +246,7 @@ public class VRPMod : BaseUnityPlugin
         // not watched until the next start.
         if (!Directory.Exists(YamlConfigDirectory)) return;
 
-        FileSystemWatcher watcher = new(YamlConfigDirectory, "*.yaml");
+        FileSystemWatcher watcher = _yamlWatcher = new(YamlConfigDirectory, "*.yaml");
         // Each event passes the changed file's full path; for a rename that is the new name.
         watcher.Changed += (s, e) => YamlDataManager.ReloadServerFile(e.FullPath);
         watcher.Created += (s, e) => YamlDataManager.ReloadServerFile(e.FullPath);

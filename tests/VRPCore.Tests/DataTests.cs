@@ -32,6 +32,36 @@ public class ConfigTests : GameTest
     }
 
     [Fact]
+    public void Edits_on_disk_are_reloaded_after_a_full_collection()
+    {
+        System.GC.Collect();
+        System.GC.WaitForPendingFinalizers();
+        string balance = Path.Combine(VRPMod.YamlConfigDirectory, "balance.yaml");
+        string cfg = Path.Combine(Paths.ConfigPath, "Meldevia.VRPCore.cfg");
+        string oldBalance = File.ReadAllText(balance);
+        var sword = ObjectDB.instance.GetItemPrefab("SwordIron").GetComponent<ItemDrop>().m_itemData.m_shared;
+        try
+        {
+            File.WriteAllText(balance, oldBalance.Replace("slash: 60", "slash: 77"));
+            File.WriteAllText(cfg, File.ReadAllText(cfg).Replace("Base Health = 25", "Base Health = 33"));
+            Assert.True(Within(5f, () => sword.m_damages.m_slash == 77f && VRPMod._baseHealth.Value == 33));
+        }
+        finally
+        {
+            File.WriteAllText(balance, oldBalance);
+            Within(5f, () => sword.m_damages.m_slash == 60f);
+            VRPMod._baseHealth.Value = 25;
+        }
+    }
+
+    private static bool Within(float seconds, System.Func<bool> condition)
+    {
+        var end = System.DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition() && System.DateTime.UtcNow < end) System.Threading.Thread.Sleep(20);
+        return condition();
+    }
+
+    [Fact]
     public void Every_yaml_file_is_written_and_its_text_synced()
     {
         foreach (var file in new[] { "balance.yaml", "recipes.yaml", "plants.yaml", "messages_and_commands.yaml", "modlist.yaml" })
