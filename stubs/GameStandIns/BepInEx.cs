@@ -147,7 +147,8 @@ namespace BepInEx.Configuration
         }
 
         public string GetSerializedValue() => TomlConvert.ToText(BoxedValue);
-        public void SetSerializedValue(string value) => BoxedValue = TomlConvert.FromText(value, SettingType);
+        /// <summary>Takes a value read from the file, without writing the file back.</summary>
+        public abstract void SetSerializedValue(string value);
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
@@ -169,6 +170,7 @@ namespace BepInEx.Configuration
         }
 
         public override object BoxedValue { get => Value; set => Value = (T)value; }
+        public override void SetSerializedValue(string value) => _value = (T)TomlConvert.FromText(value, SettingType);
     }
 
     /// <summary>The .cfg file: "[Section]" headers and "Key = Value" lines, read on Bind/Reload, written on Save.</summary>

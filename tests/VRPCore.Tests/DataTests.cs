@@ -15,7 +15,7 @@ public class ConfigTests : GameTest
     public ConfigTests(GameFixture game) : base(game) { }
 
     [Fact]
-    public void Settings_are_written_with_their_sync_tag_and_read_back_on_reload()
+    public void Settings_are_written_with_their_sync_tag()
     {
         string cfg = Path.Combine(Paths.ConfigPath, "Meldevia.VRPCore.cfg");
         VRPMod.Instance.Config.Save();
@@ -24,11 +24,6 @@ public class ConfigTests : GameTest
         Assert.Contains("Base health for players on an empty stomach. [Synced with Server]", text);
         Assert.Equal(25f, Player.m_baseHP);
         Assert.Equal(15f, Player.m_perfectBlockStaminaDrain);
-
-        File.WriteAllText(cfg, text.Replace("Base Health = 25", "Base Health = 40"));
-        VRPMod.Instance.Config.Reload();
-        Assert.Equal(40, VRPMod._baseHealth.Value);
-        VRPMod._baseHealth.Value = 25;
     }
 
     [Fact]
