@@ -47,7 +47,7 @@ internal class Api
 
     public static IEnumerator ServerGetWhitelist()
     {
-        UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/whitelist/");
+        using UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/whitelist/");
         yield return request.SendWebRequest();
 
         if (request.result == UnityWebRequest.Result.Success)
@@ -76,7 +76,7 @@ internal class Api
 
     public static IEnumerator ServerGetGroups()
     {
-        UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/groups/");
+        using UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/groups/");
         yield return request.SendWebRequest();
 
         if (request.result == UnityWebRequest.Result.Success)
@@ -104,7 +104,7 @@ internal class Api
 
     public static IEnumerator ServerGetRecipes()
     {
-        UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/recipes");
+        using UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/recipes");
         yield return request.SendWebRequest();
 
         if (request.result == UnityWebRequest.Result.Success)
@@ -120,7 +120,7 @@ internal class Api
 
     public static IEnumerator ServerGetPieces()
     {
-        UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/pieces");
+        using UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/pieces");
         yield return request.SendWebRequest();
 
         if (request.result == UnityWebRequest.Result.Success)
@@ -135,7 +135,7 @@ internal class Api
 
     public static IEnumerator ServerGetSkillcaps()
     {
-        UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/skills");
+        using UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/skills");
         yield return request.SendWebRequest();
 
         if (request.result == UnityWebRequest.Result.Success)
@@ -190,17 +190,20 @@ internal class Api
 
         yield return request.SendWebRequest();
 
-        VRPMod.ValheimRoleplayLogger.LogInfo("api whitelist sent " + charName + " " + steamid);
+        if (request.result != UnityWebRequest.Result.Success)
+            VRPMod.ValheimRoleplayLogger.LogError($"[WhitelistAuth Error]: {request.error} | HTTP {request.responseCode} | Response: {request.downloadHandler?.text}");
+        else
+            VRPMod.ValheimRoleplayLogger.LogInfo("api whitelist sent " + charName + " " + steamid);
 
-        // Cleared once the request has finished, whatever its result, since no status check comes
-        // before it.
+        // Cleared once the request has finished, whatever its result, so a failed registration is
+        // sent again on the character's next class request.
         originalObj.isAuthenticating = false;
     }
 
     public static IEnumerator WhitelistPermadeath(DbWhitelist deadplayer)
     {
-        // Set on the passed object before serializing, so the posted JSON carries permadeath true
-        // and the caller's object keeps it even if the post fails.
+        // Set on the passed object before serializing, so the posted JSON carries permadeath true;
+        // the caller's object is set back if the post fails.
         deadplayer.permadeath = true;
         string json = SerializeObject(deadplayer);
 
@@ -213,6 +216,12 @@ internal class Api
 
         yield return request.SendWebRequest();
 
-        VRPMod.ValheimRoleplayLogger.LogInfo("api permadeath sent " + deadplayer.charactername + " " + deadplayer.steamid);
+        if (request.result != UnityWebRequest.Result.Success)
+        {
+            deadplayer.permadeath = false;
+            VRPMod.ValheimRoleplayLogger.LogError($"[WhitelistPermadeath Error]: {request.error} | HTTP {request.responseCode} | Response: {request.downloadHandler?.text}");
+        }
+        else
+            VRPMod.ValheimRoleplayLogger.LogInfo("api permadeath sent " + deadplayer.charactername + " " + deadplayer.steamid);
     }
 }

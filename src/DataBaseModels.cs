@@ -25,17 +25,17 @@ namespace VRPCore
 
         /// <summary>
         /// Keys match the property names. m is written as a bare number and the rest as quoted
-        /// strings. r passes through Escape, which puts a backslash before each double quote and
-        /// turns null into an empty string.
+        /// strings. Each string passes through Escape, which puts a backslash before each
+        /// backslash and double quote and turns null into an empty string.
         /// </summary>
         public string ToJson()
         {
-            return $"{{\"p\":\"{p}\",\"s\":\"{s}\",\"m\":{m},\"i\":\"{i}\",\"a\":\"{a}\",\"b\":\"{b}\",\"c\":\"{c}\",\"r\":\"{Escape(r)}\"}}";
+            return $"{{\"p\":\"{Escape(p)}\",\"s\":\"{Escape(s)}\",\"m\":{m},\"i\":\"{Escape(i)}\",\"a\":\"{Escape(a)}\",\"b\":\"{Escape(b)}\",\"c\":\"{Escape(c)}\",\"r\":\"{Escape(r)}\"}}";
         }
 
         private string Escape(string str)
         {
-            return str?.Replace("\"", "\\\"") ?? "";
+            return str?.Replace("\\", "\\\\").Replace("\"", "\\\"") ?? "";
         }
     }
     [System.Serializable]

@@ -2,7 +2,7 @@
  * What a client knows about its own character: the groups, recipes, pieces and skill caps the
  * server sent through ProfessionsRPC.RPC_SetClass, and the moderation log lines waiting to go to
  * the server. Lines are queued by SendModerationLog and sent over the "ServerModerationLog" routed
- * RPC by PumpModerationLog, which the local player's FixedUpdate drives.
+ * RPC by PumpModerationLog, which the first player's FixedUpdate drives once per physics step.
  */
 using System.Collections.Generic;
 using UnityEngine;

@@ -10,7 +10,7 @@ namespace VRPCore.Data;
 public static class ContainerData
 {
     /// <summary>
-    /// Keys use the default case-sensitive comparer, so names must match exactly; for example
+    /// Keys are matched case-sensitively against the start of a container's name; for example
     /// piece_chest gives 6 by 5, which is 30 slots.
     /// </summary>
     public static readonly Dictionary<string, (int Width, int Height)> ContainerSizes = new Dictionary<string, (int, int)>

@@ -135,7 +135,7 @@ namespace VRPCore.Helpers
                 CustomPiece sapling = new CustomPiece(cfg.PrefabName, "sapling_carrot", new PieceConfig
                 {
                     PieceTable = "_CultivatorPieceTable",
-                    Name = cfg.PlantName,
+                    Name = cfg.DisplayName,
                     Description = cfg.Description,
                     Icon = PrefabManager.Instance.GetPrefab(cfg.PlantName).GetComponent<ItemDrop>().m_itemData.GetIcon(),
                     Requirements = cfg.Requirements

@@ -63,7 +63,7 @@ namespace VRPCore.Helpers
             rect.anchorMin = Vector2.zero;
             rect.anchorMax = Vector2.one;
             rect.offsetMin = Vector2.zero;
-            rect.offsetMax = Vector2.one;
+            rect.offsetMax = Vector2.zero;
 
             // The overlay is returned inactive unless startEnabled is set. Callers show and hide
             // it with SetActive on this root object.

@@ -428,16 +428,6 @@ public class Inventory
         }
     }
 
-    public bool RemoveItem(ItemDrop.ItemData item) => m_inventory.Remove(item);
-
-    public bool RemoveItem(ItemDrop.ItemData item, int amount)
-    {
-        if (!m_inventory.Contains(item)) return false;
-        item.m_stack -= Math.Min(item.m_stack, amount);
-        if (item.m_stack <= 0) m_inventory.Remove(item);
-        return true;
-    }
-
     public bool RemoveOneItem(ItemDrop.ItemData item)
     {
         if (!m_inventory.Contains(item)) return false;

@@ -179,6 +179,7 @@ public class ZNet : MonoBehaviour
     internal ZDOMan ZdoMan;
     public readonly List<ZNetPeer> m_peers = new List<ZNetPeer>();
     private static long _nextUid = 1000;
+    internal static readonly Dictionary<long, ZNet> Sides = new Dictionary<long, ZNet>();
 
     /// <summary>Makes this the server or a client of the process; call once after AddComponent.</summary>
     public void Setup(bool server, bool dedicated = true)
@@ -186,6 +187,7 @@ public class ZNet : MonoBehaviour
         Server = server;
         Dedicated = server && dedicated;
         Uid = _nextUid++;
+        Sides[Uid] = this;
         RoutedRpc = new ZRoutedRpc(server) { Net = this };
         RoutedRpc.SetUID(Uid);
         instance = this;
@@ -405,8 +407,12 @@ public class ZDO
     public ZDOID m_uid = new ZDOID(1, _nextId++);
     private readonly Dictionary<int, object> _values = new Dictionary<int, object>();
     private Vector3 _position;
+    private long _owner;
 
     public bool IsValid() => true;
+    /// <summary>0 (the default) stands for an object that every side owns.</summary>
+    public void SetOwner(long uid) => _owner = uid;
+    public long GetOwner() => _owner;
     public Vector3 GetPosition() => _position;
     public void SetPosition(Vector3 pos) => _position = pos;
 
@@ -448,22 +454,25 @@ public class ZNetView : MonoBehaviour
     public void Awake() { m_zdo = new ZDO(); m_zdo.SetPosition(transform.position); }
     public ZDO GetZDO() => m_zdo;
     public bool IsValid() => m_zdo != null;
-    public bool IsOwner() => true;
+    public bool IsOwner() => m_zdo.GetOwner() == 0L || m_zdo.GetOwner() == ZNet.instance?.GetUID();
 
     public void Register(string name, Action<long> f) => _functions[name.GetStableHashCode()] = f;
     public void Register<T>(string name, Action<long, T> f) => _functions[name.GetStableHashCode()] = f;
     public void Register<T, U>(string name, Action<long, T, U> f) => _functions[name.GetStableHashCode()] = f;
     public void Unregister(string name) => _functions.Remove(name.GetStableHashCode());
 
-    public void InvokeRPC(string method, params object[] parameters) => InvokeRPC(Everybody, method, parameters);
+    public void InvokeRPC(string method, params object[] parameters) => InvokeRPC(m_zdo.GetOwner(), method, parameters);
 
+    /// <summary>A call to one side (the owner, when no target is given) runs as that side.</summary>
     public void InvokeRPC(long target, string method, params object[] parameters)
     {
         if (!_functions.TryGetValue(method.GetStableHashCode(), out var f)) return;
         var pkg = new ZPackage();
         ZPackage.WriteObjects(pkg, parameters);
         pkg.SetPos(0);
-        ZPackage.Call(f, pkg, ZNet.instance?.GetUID() ?? 0L);
+        long sender = ZNet.instance?.GetUID() ?? 0L;
+        if (ZNet.Sides.TryGetValue(target, out var side)) side.Run(() => ZPackage.Call(f, pkg, sender));
+        else ZPackage.Call(f, pkg, sender);
     }
 }
 

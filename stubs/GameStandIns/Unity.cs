@@ -21,8 +21,15 @@ namespace UnityEngine
         private static int _nextInstanceId = 1;
         private readonly int _instanceId = _nextInstanceId++;
         public int GetInstanceID() => _instanceId;
-        public static T Instantiate<T>(T original) where T : Object => original is GameObject go ? (T)(Object)go.Clone(null).Awaken() : original;
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => original is GameObject go ? (T)(Object)go.Clone(parent).Awaken() : original;
+        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
+        /// <summary>The copy's name carries the "(Clone)" suffix, as in the engine.</summary>
+        public static T Instantiate<T>(T original, Transform parent) where T : Object
+        {
+            if (original is not GameObject go) return original;
+            var copy = go.Clone(parent);
+            copy.name += "(Clone)";
+            return (T)(Object)copy.Awaken();
+        }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             var copy = Instantiate(original);

@@ -170,6 +170,7 @@ public class ClientPatchTests : GameTest
     public void A_dungeon_key_is_used_up_and_logged_and_admins_may_build_inside()
     {
         var door = new GameObject("dungeon_door", typeof(ZNetView), typeof(Door)).GetComponent<Door>();
+        Assert.True(door.HaveKey(Player));
         door.m_keyItem = ObjectDB.instance.GetItemPrefab("Amber").GetComponent<ItemDrop>();
         Assert.False(door.Interact(Player, false, false));
         Player.GetInventory().AddItem(Item("Amber", 2));

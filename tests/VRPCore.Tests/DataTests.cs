@@ -200,9 +200,10 @@ public class CraftingTests : GameTest
     [Fact]
     public void Containers_take_the_size_of_their_prefab_name()
     {
-        var chest = new GameObject("piece_chest_wood", typeof(ZNetView), typeof(Container)).GetComponent<Container>();
+        // "piece_chest" is a prefix too; the longest key wins.
+        var chest = new GameObject("piece_chest_wood(Clone)", typeof(ZNetView), typeof(Container)).GetComponent<Container>();
         Assert.Equal((5, 2), (chest.m_width, chest.m_height));
-        var other = new GameObject("piece_chest_wood(Clone)", typeof(ZNetView), typeof(Container)).GetComponent<Container>();
+        var other = new GameObject("treasure_chest(Clone)", typeof(ZNetView), typeof(Container)).GetComponent<Container>();
         Assert.Equal((3, 2), (other.m_width, other.m_height));
     }
 }

@@ -153,10 +153,11 @@ public class ModerationLogTests : GameTest
     [Fact]
     public void A_queued_line_reaches_the_backend_through_the_server()
     {
-        ClientState.SendModerationLog("Astrid", "", "SwordIron", "test line", "Astrid", "say \"hi\"", "prefab", 1);
+        ClientState.SendModerationLog("Astrid \"Oak\"", "", "SwordIron", "test line", "Astrid", "say \"hi\" \\o/", "prefab", 1);
         ClientState.SendModerationLog("Astrid", "", "SwordIron", "test position", "Astrid", new Vector3(1, 2, 3));
         var log = Assert.Single(LogsAfterSend("test line"));
-        Assert.Equal("say \"hi\"", (string)log["r"]);
+        Assert.Equal("Astrid \"Oak\"", (string)log["p"]);
+        Assert.Equal("say \"hi\" \\o/", (string)log["r"]);
         Assert.Equal(1, (int)log["m"]);
         Assert.Equal("SwordIron", (string)log["i"]);
         Assert.Equal("1 3 2", (string)Assert.Single(LogsAfterSend("test position"))["r"]);

@@ -50,6 +50,8 @@ public class WardTests : GameTest
     public void Five_coins_recharge_a_ward_and_fewer_are_refused()
     {
         var ward = PlaceWard();
+        // The server owns the ward, so the recharge goes to it by RPC.
+        ward.m_nview.GetZDO().SetOwner(Game.World.Server.GetUID());
         var coins = Item("Coins", 4);
         Player.GetInventory().AddItem(coins);
         Assert.False(ward.UseItem(Player, coins));
@@ -94,11 +96,13 @@ public class WardTests : GameTest
     public void Hover_text_tells_strangers_whether_raiding_is_allowed()
     {
         var ward = PlaceWard(creator: 99);
+        ward.m_nview.GetZDO().Set("creatorName", "Bjorn");
         ward.SetEnabled(true);
         Assert.Equal("unauthorized - active", ward.GetHoverText());
         ward.SetEnabled(false);
         Assert.StartsWith("unauthorized - deactivated", ward.GetHoverText());
         ward.m_nview.GetZDO().Set("decaytimer", DateTime.UtcNow.AddDays(-30).Ticks);
+        Assert.Contains("BJORN's ward is dead", ward.GetHoverText());
         Assert.Contains("RAID ALLOWED", ward.GetHoverText());
         SetGroups(ClientState.AdminGroup);
         Assert.Contains("Activate ward", ward.GetHoverText());

@@ -1,8 +1,8 @@
 /*
  * Resizes containers from a table keyed by prefab name before Container.Awake runs. The prefix
- * hands each instance to a helper that scans ContainerData.ContainerSizes for an entry matching
- * the object's name. On a match it overwrites m_width and m_height; containers with no match keep
- * their prefab size.
+ * hands each instance to a helper that scans ContainerData.ContainerSizes for the longest key the
+ * object's name starts with. On a match it overwrites m_width and m_height; containers with no
+ * match keep their prefab size.
  */
 using HarmonyLib;
 using System;
@@ -40,20 +40,20 @@ namespace VRPCore.Patches.Client
                 // if there is no match.
                 (int Width, int Height) newSize = default;
 
-                // Look at each container name and size in the dictionary and pick the entry
-                // whose key equals the container name.
+                // Look at each container name and size in the dictionary and pick the longest
+                // key that the container name starts with.
                 foreach (var containerSize in ContainerData.ContainerSizes)
                 {
                     // OrdinalIgnoreCase may be better suited when checking against hebrew characters (mentioned in
                     // the GitHub readme as a possible issue), but this should be fine in English.
-                    if (containerName.Equals(containerSize.Key, StringComparison.Ordinal)
+                    if (containerName.StartsWith(containerSize.Key, StringComparison.Ordinal)
                         && containerSize.Key.Length > containerBaseName.Length
                     )
                     {
-                        // The name test is an exact ordinal match, so at most one key can pass,
-                        // and the length check only stops an empty key from being chosen. For
-                        // example, an instance named "piece_chest" matches only the key
-                        // "piece_chest", while a name with any extra text matches nothing.
+                        // Instances carry the "(Clone)" suffix, so the name is matched by prefix,
+                        // and the length check keeps the longest key. For example,
+                        // "piece_chest_wood(Clone)" starts with both "piece_chest" and
+                        // "piece_chest_wood", and takes the size of "piece_chest_wood".
                         containerBaseName = containerSize.Key;
                         newSize = containerSize.Value;
                     }

@@ -1,8 +1,8 @@
 /*
  * Runs every physics step for each player and, for the local player only, keeps PvP on and turns
- * active status effects into screen overlays and drunk behaviour. Each step first advances the
- * moderation-log pump. It then forces the PvP toggle and flag on and sets swim depth from the
- * Poozy effect. Finally it walks a fixed priority list of effects: the first one present decides
+ * active status effects into screen overlays and drunk behaviour. The first player's step first
+ * advances the moderation-log pump. It then forces the PvP toggle and flag on and sets swim depth
+ * from the Poozy effect. Finally it walks a fixed priority list of effects: the first one present decides
  * the overlay and any DrunkMath call, and with none present the overlay is cleared and Wishbone
  * removed.
  */
@@ -23,10 +23,11 @@ namespace VRPCore.Patches.Client
         {
             public static void Postfix(Player __instance)
             {
-                // This runs before the guards below, so it is called once per FixedUpdate of every
-                // player instance, not only the local one. Inside FixedUpdate, Time.deltaTime
-                // returns the fixed step length.
-                ClientState.PumpModerationLog(UnityEngine.Time.deltaTime);
+                // This runs before the guards below, for the first player in the scene only, so the
+                // pump advances once per physics step however many players are loaded. Inside
+                // FixedUpdate, Time.deltaTime returns the fixed step length.
+                if (__instance == Player.GetAllPlayers()[0])
+                    ClientState.PumpModerationLog(UnityEngine.Time.deltaTime);
 
                 if (__instance == null || __instance.m_nview == null || !__instance.m_nview.IsValid())
                     return;
@@ -84,7 +85,7 @@ namespace VRPCore.Patches.Client
                     // Each dictionary maps an action name to a chance value and is built anew on
                     // every step. It is passed to DrunkMath.HandleAlcoholProc together with the
                     // hash of the effect that chose this branch and a final number.
-                    StatusOverlayManager.Instance.UpdateOverlay(new Color(10, 5, 0, 0.6f), 0.3f, true, 1f);
+                    StatusOverlayManager.Instance.UpdateOverlay(new Color(1f, 0.5f, 0f, 0.6f), 0.3f, true, 1f);
 
                     // For very drunk players, prioritize VeryDrunk activities
                     Dictionary<string, float> veryDrunkChances = new Dictionary<string, float>

@@ -17,11 +17,11 @@ namespace VRPCore.Patches.Dungeon
         {
             /// <summary>
             /// Nothing happens when the check fails, so a missing key neither logs nor removes
-            /// anything.
+            /// anything; a door that needs no key passes the check and is left alone too.
             /// </summary>
             static void Postfix(ref Humanoid player, ref Door __instance, ref bool __result)
             {
-                if (__result == true)
+                if (__result == true && __instance.m_keyItem != null)
                 {
                     // Format position as "x z y"
                     string pos = __instance.transform.position.x + " "

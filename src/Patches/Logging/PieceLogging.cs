@@ -33,9 +33,9 @@ namespace VRPCore.Patches.Logging
                 {
                     // compute context up front
                     string pos = MessageFormat.FormatPos(__instance.transform.position);
-                    // The GameObject name is the key looked up in both
-                    // ContainerData.ContainerSizes and WardData.WardTypes.
-                    string pieceName = __instance.gameObject.name;
+                    // The prefab name (the GameObject name without its "(Clone)" suffix) is the
+                    // key looked up in both ContainerData.ContainerSizes and WardData.WardTypes.
+                    string pieceName = Utils.GetPrefabName(__instance.gameObject);
                     string prefabId = string.Empty;
                     string creatorName = p.GetPlayerName();
                     // Only container pieces get a prefabId; for every other piece the entry
@@ -127,7 +127,7 @@ namespace VRPCore.Patches.Logging
                     string prefabId = __instance.m_nview.GetZDO().GetString("prefabId", "");
 
                     string playerName = string.Join(",", nearbyPlayers.Select(p => p.GetPlayerName()));
-                    string pieceName = __instance.gameObject.name;
+                    string pieceName = Utils.GetPrefabName(__instance.gameObject);
 
                     ClientState.SendModerationLog(
                         playerName,    // sourceName

@@ -47,6 +47,7 @@ public abstract class ProfessionsRPC
             }
             else ZLog.LogError("error pieces json");
             
+            ClientState.playerskills.Clear();
             if (!string.IsNullOrEmpty(skillsraw))
             {
                 var skillPairs = skillsraw.Split(new[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries);

@@ -206,7 +206,7 @@ internal class WardHarmony
             Player player = Player.m_localPlayer;
             long id = player.GetPlayerID();
             string playerName = player.GetHoverName().ToUpperInvariant();
-            string creator = __result.ToUpperInvariant();
+            string creator = WardHarmony.SafeGetCreatorName(__instance).ToUpperInvariant();
             long ticks = zdo.GetLong("decaytimer", 123L);
 
             DateTime? decayUtcNullable = null;
@@ -242,7 +242,7 @@ internal class WardHarmony
                 return;
             }
             
-            bool isPermitted = __instance.IsPermitted(id) || creator.Contains(playerName);
+            bool isPermitted = __instance.IsPermitted(id) || creator == playerName;
             if (!Constants.ClientState.isAdmin() && !isPermitted)
             {
                 if (__instance.IsEnabled())
@@ -326,8 +326,8 @@ internal class WardHarmony
             if (item.m_shared.m_name != itemName) return true;
             __result = false;
 
-            // If we don't control the ZNetView, do nothing (server/owner will handle it)
-            if (__instance.m_nview == null || !__instance.m_nview.IsValid() || !__instance.m_nview.IsOwner())
+            // Without a valid ZNetView there is no ward to recharge; the RPC below reaches the owner
+            if (__instance.m_nview == null || !__instance.m_nview.IsValid())
                 return false;
 
             var inv = user.GetInventory();
@@ -338,7 +338,7 @@ internal class WardHarmony
             }
 
             // Consume once (client-side), then ask owner to handle decay reset/update
-            inv.RemoveItem(item, amount);
+            inv.RemoveItem(itemName, amount);
 
             // Include who recharged
             long playerID = (user as Player)?.GetPlayerID() ?? 0L;
