@@ -3,11 +3,7 @@
  * of public properties except one field on DbWhitelist. Only DbLog has behaviour: its ToJson
  * builds a JSON object by hand from its one-letter properties, which default to empty strings.
  */
-using System;
 
-using System.Runtime.CompilerServices;
-using BepInEx;
-using Jotunn.Managers;
 
 namespace VRPCore
 {

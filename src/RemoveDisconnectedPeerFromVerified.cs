@@ -1,8 +1,4 @@
-using System.Security.Cryptography.X509Certificates;
 using HarmonyLib;
-using JetBrains.Annotations;
-using UnityEngine;
-using VRPCore.Constants;
 
 namespace VRPCore;
 

@@ -11,7 +11,6 @@
 using BepInEx;
 using BepInEx.Configuration;
 using BepInEx.Logging;
-using BepInEx.Bootstrap;
 using HarmonyLib;
 using ServerSync;
 using VRPCore.Data;
@@ -19,7 +18,6 @@ using VRPCore.Patches;
 using System;
 using System.IO;
 using System.Linq;
-using TMPro;
 using UnityEngine;
 
 namespace VRPCore;

@@ -9,7 +9,6 @@
  */
 using HarmonyLib;
 using System.Collections.Generic;
-using System.Linq;
 using VRPCore.Helpers;
 
 namespace VRPCore.Data

@@ -2,7 +2,6 @@
  * Exposes the current misc config's omitted-command set, re-read on every access.
  */
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 
 namespace VRPCore.Data;
 

@@ -3,7 +3,6 @@
  * inventory slots.
  */
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 
 namespace VRPCore.Data;
 

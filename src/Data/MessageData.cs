@@ -2,9 +2,7 @@
  * Picks a random farmer-ward no-access message from the active misc config, with a fixed fallback
  * text.
  */
-using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 
 namespace VRPCore.Data;
 

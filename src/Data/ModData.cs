@@ -5,8 +5,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
-using VRPCore;
 using YamlDotNet.Serialization;
 using YamlDotNet.Serialization.NamingConventions;
 

@@ -8,7 +8,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using VRPCore.Helpers;
 using Jotunn.Configs;
 using Jotunn.Entities;

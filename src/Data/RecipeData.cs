@@ -7,12 +7,9 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
-using VRPCore.Helpers;
 using Jotunn.Configs;
 using Jotunn.Entities;
 using Jotunn.Managers;
-using UnityEngine;
 
 namespace VRPCore.Data;
 

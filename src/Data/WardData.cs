@@ -2,7 +2,6 @@
  * Maps ward prefab names to a radius; guard_stone gets 25.
  */
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 
 namespace VRPCore.Data;
 

@@ -3,7 +3,6 @@
  * growth, blocking, parry, backstab, movement penalty and stamina costs; every property is a
  * nullable float, so a value left unset stays null and can be told apart from an explicit zero.
  */
-using System.Runtime.CompilerServices;
 
 namespace VRPCore.Data;
 

@@ -8,7 +8,6 @@
  */
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 using YamlDotNet.Serialization;
 using YamlDotNet.Serialization.NamingConventions;
 using ServerSync;

@@ -4,7 +4,6 @@
  * length-prefixed parameter bytes to ReadPackageTo, which overwrites the message's own parameter
  * package. Clear zeroes the same fields and empties that package.
  */
-using VRPCore.MessageRouter;
 
 namespace VRPCore.Handlers
 {

@@ -6,7 +6,6 @@
  * survives scene loads. Awake builds the overlay, so UpdateOverlay does nothing until Awake has
  * run.
  */
-using Jotunn.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using VRPCore.Helpers;

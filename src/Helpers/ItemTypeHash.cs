@@ -4,7 +4,6 @@
  * holds only one-handed, two-handed and bow. The armour set is the same four slots plus Utility.
  */
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 
 namespace VRPCore.Helpers
 {

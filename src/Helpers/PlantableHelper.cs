@@ -8,7 +8,6 @@
  * be registered before either is called.
  */
 using System;
-using System.Linq;
 using Jotunn.Entities;
 using Jotunn.Managers;
 using Jotunn.Configs;

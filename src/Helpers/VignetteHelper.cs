@@ -4,9 +4,6 @@
  * color as the tint. The texture is generated once, and its sprite is shared by every overlay
  * created afterwards. SetIntensity changes only the image's alpha and leaves the tint alone.
  */
-using Jotunn.Utils;
-using System;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@
  * Base type for objects that take one routed RPC message and return a bool from Process. What that
  * result means is left to the subclasses and their caller.
  */
-using Jotunn.Managers;
 
 namespace VRPCore.MessageRouter
 {

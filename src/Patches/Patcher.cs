@@ -1,14 +1,8 @@
-using HarmonyLib;
 using Jotunn.Managers;
-using JetBrains.Annotations;
-using Jotunn.Entities;
-using UnityEngine;
 using ValheimRoleplay.Patches;
 using VRPCore.Data;
-using VRPCore.Constants;
 using VRPCore.Patches.Wards;
 using VRPCore.Patches.Progression;
-using Logger = UnityEngine.Logger;
 
 namespace VRPCore.Patches;
 

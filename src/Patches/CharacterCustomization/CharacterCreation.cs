@@ -3,13 +3,8 @@
  * moves the beard index by one through SetBeard and returns false, so the game's own handler never
  * runs. Any limit on the index is left to SetBeard.
  */
-using System.Runtime.CompilerServices;
 using HarmonyLib;
 
-using VRPCore;
-using VRPCore.Constants;
-using VRPCore.Data;
-using VRPCore.Helpers;
 
 namespace VRPCore.Patches.CharacterCustomization
 {

@@ -6,9 +6,7 @@
  */
 using HarmonyLib;
 using System;
-using System.Runtime.CompilerServices;
 using VRPCore.Data;
-using static VRPCore.Data.ContainerData;
 
 namespace VRPCore.Patches.Client
 {

@@ -6,10 +6,7 @@
  */
 using HarmonyLib;
 
-using VRPCore;
 using UnityEngine;
-using VRPCore.Constants;
-using VRPCore.Data;
 
 namespace VRPCore.Patches.Client
 {

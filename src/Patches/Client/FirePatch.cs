@@ -5,8 +5,6 @@
  * and it is not burning.
  */
 using HarmonyLib;
-using VRPCore;
-using VRPCore.Data;
 
 
 namespace VRPCore.Patches.Client

@@ -4,8 +4,6 @@
  * and eitr starts at zero; each eaten food then adds its full listed amounts.
  */
 using HarmonyLib;
-using VRPCore;
-using VRPCore.Data;
 
 namespace VRPCore.Patches.Client
 {

@@ -3,7 +3,6 @@
  * "unlocked:topic:description" and never queued for display. The menu's current-player list opens
  * only for admins; anyone else who has a local player sees a centered refusal instead.
  */
-using System.Collections.Generic;
 using HarmonyLib;
 using VRPCore.Constants;
 

@@ -5,8 +5,6 @@
  * goes ahead.
  */
 using HarmonyLib;
-using VRPCore;
-using VRPCore.Data;
 
 using System;
 using VRPCore.Constants;

@@ -11,7 +11,6 @@ using HarmonyLib;
 using UnityEngine;
 using UnityEngine.UI;
 using ValheimRoleplay.Patches;
-using VRPCore;
 using VRPCore.Constants;
 
 namespace VRPCore.Patches.Client

@@ -10,7 +10,6 @@ using HarmonyLib;
 using System.Collections.Generic;
 using UnityEngine;
 using VRPCore.Constants;
-using VRPCore.Data;
 using VRPCore.Handlers;
 using VRPCore.Patches.Drunk;
 

@@ -6,7 +6,6 @@
  */
 using HarmonyLib;
 using VRPCore.Constants;
-using VRPCore.Data;
 
 namespace VRPCore.Patches.Client
 {

@@ -7,9 +7,6 @@
 using HarmonyLib;
 using System;
 using System.Text.RegularExpressions;
-using VRPCore;
-using VRPCore.Constants;
-using VRPCore.Data;
 
 
 namespace VRPCore.Patches.Client

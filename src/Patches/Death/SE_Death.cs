@@ -9,7 +9,6 @@ using Jotunn.Entities;
 using Jotunn.Managers;
 using System;
 using UnityEngine;
-using VRPCore.Constants;
 
 namespace VRPCore.Patches.Death
 {

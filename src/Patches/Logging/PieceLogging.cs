@@ -9,10 +9,8 @@
  */
 using HarmonyLib;
 using System.Linq;
-using UnityEngine;
 using VRPCore.Constants;
 using VRPCore.Data;
-using VRPCore.Managers;
 
 namespace VRPCore.Patches.Logging
 {

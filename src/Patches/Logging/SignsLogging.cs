@@ -1,9 +1,6 @@
 /*
  * Declares an empty internal class with no patches or members.
  */
-using UnityEngine;
-using HarmonyLib;
-using VRPCore.Constants;
 
 namespace VRPCore.Patches.Logging
 {

@@ -4,7 +4,6 @@
  */
 using HarmonyLib;
 using System;
-using UnityEngine;
 
 namespace VRPCore.Patches.Progression
 {

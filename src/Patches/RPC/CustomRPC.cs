@@ -1,7 +1,5 @@
 using System;
 using HarmonyLib;
-using Jotunn.Managers;
-using VRPCore.Patches.RPC;
 using VRPCore.Patches.Server;
 using VRPCore.Constants;
 

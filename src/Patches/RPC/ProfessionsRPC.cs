@@ -1,4 +1,3 @@
-using HarmonyLib;
 using System.Linq;
 using System.Collections.Generic;
 using VRPCore.Constants;

@@ -2,10 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using HarmonyLib;
 using VRPCore.Constants;
 using VRPCore.Patches.Wards;
-using Object = UnityEngine.Object;
 
 namespace VRPCore.Patches.RPC;
 

@@ -1,6 +1,5 @@
 #nullable enable
 using System;
-using System.Linq;
 using HarmonyLib;
 using VRPCore.Constants;
 using VRPCore.Data;

@@ -1,7 +1,5 @@
-using System.Security.Cryptography.X509Certificates;
 using HarmonyLib;
 using JetBrains.Annotations;
-using UnityEngine;
 
 namespace VRPCore.Patches.WorldPatches;
 

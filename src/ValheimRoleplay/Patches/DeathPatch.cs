@@ -8,21 +8,14 @@
  * postfix turns bandage and kit use into effects and resets the stored streak.
  */
 using System;
-using System.Linq;
-using System.Collections;
 using Jotunn.Configs;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using HarmonyLib;
 using Jotunn.Entities;
-using Jotunn.Extensions;
 using Jotunn.Managers;
 using UnityEngine;
-using VRPCore;
 using static VRPCore.VRPMod;
 using VRPCore.Constants;
-using static VRPCore.ItemHelperUtils;
-using static VRPCore.CharacterSync.CharacterSyncManager;
 
 
 namespace ValheimRoleplay.Patches
