@@ -19,7 +19,7 @@ public static class RpcHandlers
                 return;
             
             VRPMod.ValheimRoleplayLogger.LogWarning($"Peer ({rpc.m_socket.GetHostName()}) has incompatible version, disconnecting...");
-            rpc.Invoke("Error", (object)3);
+            rpc.Invoke("Error", 3);
         }
         else
         {

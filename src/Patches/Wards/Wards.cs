@@ -73,10 +73,10 @@ internal class WardHarmony
         [CanBeNull]
         private static string GetWardId(PrivateArea? ward)
         {
-            if ((UnityEngine.Object)ward == (UnityEngine.Object)null || (UnityEngine.Object)ward.gameObject == (UnityEngine.Object)null)
+            if (ward == null || ward.gameObject == null)
                 return null;
 
-            return ((UnityEngine.Object)ward.gameObject).name.Replace("(Clone)", "").Trim();
+            return ward.gameObject.name.Replace("(Clone)", "").Trim();
         }
 
         private static bool TryGetRecharge(string wardId, out string itemName, out int amount)
@@ -113,7 +113,7 @@ internal class WardHarmony
         private static bool IsAdminWard(PrivateArea? pa)
         {
             if (pa == null) return false;
-            int id = (pa.gameObject).GetInstanceID();
+            int id = pa.gameObject.GetInstanceID();
 
             if (_adminWardCache.TryGetValue(id, out var cached))
                 return cached;
@@ -173,15 +173,15 @@ internal class WardHarmony
                 });
             }
 
-            if ((UnityEngine.Object) __instance.m_areaMarker != (UnityEngine.Object) null)
+            if (__instance.m_areaMarker != null)
                 __instance.m_areaMarker.m_radius = __instance.m_radius;
 
             if (__instance.m_flashEffect != null && __instance.m_flashEffect.m_effectPrefabs != null && __instance.m_flashEffect.m_effectPrefabs.Length != 0)
             {
-                ParticleSystem componentInChildren = __instance.m_flashEffect.m_effectPrefabs[0].m_prefab.transform.GetComponentInChildren<ParticleSystem>();
-                if (componentInChildren != (UnityEngine.Object) null)
+                ParticleSystem flashParticles = __instance.m_flashEffect.m_effectPrefabs[0].m_prefab.transform.GetComponentInChildren<ParticleSystem>();
+                if (flashParticles != null)
                 {
-                    ParticleSystem.MainModule main = componentInChildren.main;
+                    ParticleSystem.MainModule main = flashParticles.main;
                     main.startSize = __instance.m_radius * 2f;
                 }
             }
@@ -194,7 +194,7 @@ internal class WardHarmony
         [UsedImplicitly]
         private static void Postfix(ref string __result, ref PrivateArea __instance)
         {            
-            if ((UnityEngine.Object)Player.m_localPlayer == (UnityEngine.Object)null)
+            if (Player.m_localPlayer == null)
                 return;
             if (string.IsNullOrWhiteSpace(__result))
                 return;
@@ -478,7 +478,7 @@ internal class WardHarmony
         {
             if ((VRPCore.Constants.ClientState.isAdmin() || __instance.IsPermitted(Player.m_localPlayer.GetPlayerID())) && !hold)
             {
-                __instance.m_nview.InvokeRPC("ToggleEnabled", (object)__instance.m_piece.m_creator);
+                __instance.m_nview.InvokeRPC("ToggleEnabled", __instance.m_piece.m_creator);
                 return false;
             }
             return true; // Continue vanilla behavior otherwise
@@ -580,7 +580,7 @@ internal class WardHarmony
                     string wardPosText = $"pos=({wardPos.x:0.0}, {wardPos.y:0.0}, {wardPos.z:0.0})";
 
                     // Safe prefab name
-                    string wardPrefabName = (__instance.gameObject).name.Replace("(Clone)", "").Trim();
+                    string wardPrefabName = __instance.gameObject.name.Replace("(Clone)", "").Trim();
 
                     // Initialize if missing
                     if (ticks == 0L)
