@@ -43,18 +43,18 @@ namespace VRPCore.Helpers
             var image = new GameObject("VignetteImage");
             image.transform.SetParent(go.transform);
 
-            var rawImage = image.AddComponent<Image>();
+            var vignetteImage = image.AddComponent<Image>();
             if (_generatedVignette == null)
                 _generatedVignette = CreateRadialSprite();
 
-            rawImage.sprite = _generatedVignette;
-            rawImage.type = Image.Type.Simple;
-            rawImage.color = color;
+            vignetteImage.sprite = _generatedVignette;
+            vignetteImage.type = Image.Type.Simple;
+            vignetteImage.color = color;
             // Raycasts are disabled so that the full-screen image doesn't swallow clicks meant for
             // UI beneath it.
-            rawImage.raycastTarget = false;
+            vignetteImage.raycastTarget = false;
 
-            var rect = rawImage.GetComponent<RectTransform>();
+            var rect = vignetteImage.GetComponent<RectTransform>();
             // The anchors stretch the image over the whole canvas, so the sprite is scaled to fill
             // the screen.
             rect.anchorMin = Vector2.zero;

@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 
 namespace VRPCore.Patches;
 
-internal class IncinceratorPatch
+internal class IncineratorPatch
 {
     [HarmonyPatch(typeof(Incinerator), "Incinerate")]
     private static class incinlog
@@ -13,7 +13,7 @@ internal class IncinceratorPatch
         {
             foreach (ItemDrop.ItemData itemData in __instance.m_container.m_inventory.GetAllItems())
             {
-                Constants.ClientState.SendModerationLog(Player.m_localPlayer.GetHoverName(), "", itemData.m_shared.m_name, "incinerator", itemData.m_crafterName, itemData.m_shared.m_name + " " + itemData.m_stack + "", "", 0);
+                Constants.ClientState.SendModerationLog(Player.m_localPlayer.GetHoverName(), "", itemData.m_shared.m_name, "incinerator", itemData.m_crafterName, itemData.m_shared.m_name + " " + itemData.m_stack, "", 0);
             }
         }
     }

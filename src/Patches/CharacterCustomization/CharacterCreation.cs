@@ -11,7 +11,7 @@ namespace VRPCore.Patches.CharacterCustomization
     internal class CharacterCreation
     {
         [HarmonyPatch(typeof(PlayerCustomizaton), nameof(PlayerCustomizaton.OnBeardLeft))]
-        static class beardpatchelft
+        static class beardpatchleft
         {
             static bool Prefix(ref PlayerCustomizaton __instance)
             {

@@ -23,11 +23,10 @@ namespace VRPCore.Patches.Client
             /// <param name="__instance"></param>
             private static void Prefix(ref Container __instance)
             {
-                applyContainerSizes(__instance);
+                ApplyContainerSizes(__instance);
             }
 
-            // HMMMMM, I set this to be PascalCase, but it didn't get changed in my refactor.
-            private static void applyContainerSizes(Container instance)
+            private static void ApplyContainerSizes(Container instance)
             {
                 // The container prefab name (like "piece_chest").
                 var containerName = instance.name;

@@ -29,54 +29,54 @@ namespace VRPCore.Patches.Death
                 // duplicates.
                 if (!ObjectDB.instance.GetStatusEffect("Wounded".GetStableHashCode()))
                 {
-                    var seDeathNow = ObjectDB.instance.GetStatusEffect("SoftDeath".GetStableHashCode());
-                    if (seDeathNow)
+                    var softDeath = ObjectDB.instance.GetStatusEffect("SoftDeath".GetStableHashCode());
+                    if (softDeath)
                     {
                         
-                        var seStats = ScriptableObject.CreateInstance<SE_Stats>();
-                        seStats.m_icon = seDeathNow.m_icon;
-                        seStats.m_name = "Wounded"; //Status effect display name
-                        seStats.name = "Wounded"; //token
+                        var woundedStats = ScriptableObject.CreateInstance<SE_Stats>();
+                        woundedStats.m_icon = softDeath.m_icon;
+                        woundedStats.m_name = "Wounded"; //Status effect display name
+                        woundedStats.name = "Wounded"; //token
                         // 30 × 60 = 1800 seconds, i.e. half an hour at 10% slower movement.
-                        seStats.m_ttl = 30f * 60f;//Time duration -- this is the length of the default new roleplay death status
-                        seStats.m_repeatInterval = 0; //interval between applications while within items AOE
-                        seStats.m_speedModifier = -0.1f;
+                        woundedStats.m_ttl = 30f * 60f;//Time duration -- this is the length of the default new roleplay death status
+                        woundedStats.m_repeatInterval = 0; //interval between applications while within items AOE
+                        woundedStats.m_speedModifier = -0.1f;
 
-                        CustomStatusEffect VRPDeathNow = new CustomStatusEffect(seStats, fixReference: false);
-                        ItemManager.Instance.AddStatusEffect(VRPDeathNow);
+                        CustomStatusEffect woundedEffect = new CustomStatusEffect(woundedStats, fixReference: false);
+                        ItemManager.Instance.AddStatusEffect(woundedEffect);
 
                         // secondary panic status effect
-                        var seStats2 = ScriptableObject.CreateInstance<SE_Stats>();
-                        seStats2.m_icon = seDeathNow.m_icon;
-                        seStats2.m_name = "Panic"; //Status effect display name
-                        seStats2.name = "Panic"; //token
+                        var panicStats = ScriptableObject.CreateInstance<SE_Stats>();
+                        panicStats.m_icon = softDeath.m_icon;
+                        panicStats.m_name = "Panic"; //Status effect display name
+                        panicStats.name = "Panic"; //token
                         // Panic lasts 30 seconds, ticking once a second for 5 health, and adds 300
                         // carry weight and VeryResistant modifiers against blunt, pierce and slash
                         // damage.
-                        seStats2.m_ttl = 30f;//Time duration
-                        seStats2.m_repeatInterval = 0; //interval between applications while within items AOE
-                        seStats2.m_tickInterval = 1f;
-                        seStats2.m_healthPerTick = 5;
-                        seStats2.m_addMaxCarryWeight = 300f;
+                        panicStats.m_ttl = 30f;//Time duration
+                        panicStats.m_repeatInterval = 0; //interval between applications while within items AOE
+                        panicStats.m_tickInterval = 1f;
+                        panicStats.m_healthPerTick = 5;
+                        panicStats.m_addMaxCarryWeight = 300f;
 
-                        seStats2.m_mods.Add(new HitData.DamageModPair
+                        panicStats.m_mods.Add(new HitData.DamageModPair
                         {
                             m_modifier = HitData.DamageModifier.VeryResistant,
                             m_type = HitData.DamageType.Blunt
                         });
-                        seStats2.m_mods.Add(new HitData.DamageModPair
+                        panicStats.m_mods.Add(new HitData.DamageModPair
                         {
                             m_modifier = HitData.DamageModifier.VeryResistant,
                             m_type = HitData.DamageType.Pierce
                         });
-                        seStats2.m_mods.Add(new HitData.DamageModPair
+                        panicStats.m_mods.Add(new HitData.DamageModPair
                         {
                             m_modifier = HitData.DamageModifier.VeryResistant,
                             m_type = HitData.DamageType.Slash
                         });
 
-                        CustomStatusEffect VRPPanic = new CustomStatusEffect(seStats2, fixReference: false);
-                        ItemManager.Instance.AddStatusEffect(VRPPanic);
+                        CustomStatusEffect panicEffect = new CustomStatusEffect(panicStats, fixReference: false);
+                        ItemManager.Instance.AddStatusEffect(panicEffect);
                     }
                 }
             }

@@ -75,9 +75,9 @@ public static class ProgressionPatch
                     VRPMod.ValheimRoleplayLogger.LogInfo($"Applying biome-gate effect (biome: {currBiome})");
                 }
                 seMan.AddStatusEffect(SE_BiomeGate.statusEffectBiomeGateHash);
-                string formattedPos2 = MessageFormat.FormatPos(Player.m_localPlayer.transform.position);
-                string command2 = "goto " + formattedPos2;
-                ClientState.SendModerationLog(ClientState.GetDisplayName(player.GetPlayerName()), "", currBiome.ToString(), "progression", player.GetPlayerName(), command2, "", 0);
+                string formattedPos = MessageFormat.FormatPos(Player.m_localPlayer.transform.position);
+                string command = "goto " + formattedPos;
+                ClientState.SendModerationLog(ClientState.GetDisplayName(player.GetPlayerName()), "", currBiome.ToString(), "progression", player.GetPlayerName(), command, "", 0);
                 haveEffect = true;
             }
         }
@@ -195,7 +195,7 @@ public static class ProgressionPatch
                 "Disable and remove BiomeGate status effect",
                 args =>
                 {
-                    SE_BiomeGate.RemoveBiomeGateFromObjectDB("BiomeGate");
+                    SE_BiomeGate.RemoveBiomeGateFromObjectDB(SE_BiomeGate.BiomeGateName);
                     Console.instance?.AddString("Purged BiomeGate status effect (disabled adds, removed template, cleared players).");
                 }
             );

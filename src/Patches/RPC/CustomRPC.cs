@@ -15,7 +15,7 @@ internal class CustomRPC
     ///     This where we add the function for our RPC call.
     /// </summary>
     [HarmonyPatch(typeof(ZDOMan), MethodType.Constructor, new Type[] { typeof(int) })]
-    public static class AddCustomeRPCHere
+    public static class AddCustomRPCHere
     {
         private static void Postfix()
         {

@@ -93,9 +93,9 @@ namespace ValheimRoleplay.Patches
             // PVPLoss takes the WindRun icon and lasts 300 seconds with a damage modifier of -1,
             // repeating its message every 10 seconds. If it is still active at the next death,
             // ReworkDeath uses the PvP armour rates.
-            var senddata = ObjectDB.instance.GetStatusEffect("WindRun".GetStableHashCode());
+            var windRun = ObjectDB.instance.GetStatusEffect("WindRun".GetStableHashCode());
             var _pvploss_seData = ScriptableObject.CreateInstance<SE_Stats>();
-            _pvploss_seData.m_icon = senddata.m_icon;
+            _pvploss_seData.m_icon = windRun.m_icon;
             _pvploss_seData.name = "PVPLoss";
             _pvploss_seData.m_name = "PVPLoss";
             _pvploss_seData.m_ttl = 300;
@@ -218,26 +218,26 @@ namespace ValheimRoleplay.Patches
                     .GetItem("VRP_MedKit") != null)
                 return;
 
-            CustomItem ocastone;
+            CustomItem medKit;
 
             // instantiate new item config
-            ItemConfig configOcasStone = new ItemConfig();
+            ItemConfig medKitConfig = new ItemConfig();
 
             // assign a translatable name to show ingame
-            configOcasStone.Name = "Medical Kit";
+            medKitConfig.Name = "Medical Kit";
 
             // assign a translatable description to be used for tooltip and extended item descriptions
-            configOcasStone.Description =
+            medKitConfig.Description =
                 "a medical kit with everything you need to cure wounds";
 
             // assign it to a crafting station
-            configOcasStone.CraftingStation = "piece_workbench";
+            medKitConfig.CraftingStation = "piece_workbench";
 
             // set minimum station level for crafting
-            configOcasStone.MinStationLevel = 2;
+            medKitConfig.MinStationLevel = 2;
 
             // set requirements for it
-            configOcasStone.Requirements = new[]
+            medKitConfig.Requirements = new[]
             {
                 new RequirementConfig { Item = "DeerHide", Amount = 1 },
                 new RequirementConfig { Item = "Coins", Amount = 1 },
@@ -245,21 +245,21 @@ namespace ValheimRoleplay.Patches
             };
 
             // create the custom item with the config made above! Yay!
-            ocastone = new CustomItem("MedKit", "BarberKit", configOcasStone);
+            medKit = new CustomItem("MedKit", "BarberKit", medKitConfig);
 
             // assign item data
-            ocastone.ItemDrop.m_itemData.m_shared.m_itemType = ItemDrop.ItemData.ItemType.Consumable;
-            // MedConsume.gv recognises the kit by this display name or by its prefab name MedKit,
+            medKit.ItemDrop.m_itemData.m_shared.m_itemType = ItemDrop.ItemData.ItemType.Consumable;
+            // MedConsume.IsItem recognises the kit by this display name or by its prefab name MedKit,
             // so both must keep matching the strings there.
-            ocastone.ItemDrop.m_itemData.m_shared.m_name = "Medical Kit";
-            ocastone.ItemDrop.m_itemData.m_shared.m_maxStackSize = 20;
-            ocastone.ItemDrop.m_itemData.m_shared.m_weight = 50f;
+            medKit.ItemDrop.m_itemData.m_shared.m_name = "Medical Kit";
+            medKit.ItemDrop.m_itemData.m_shared.m_maxStackSize = 20;
+            medKit.ItemDrop.m_itemData.m_shared.m_weight = 50f;
             // Consuming the kit applies Mended through vanilla consumption. The null-forgiving
             // operator relies on AddDeathStatuses having built Mended first.
-            ocastone.ItemDrop.m_itemData.m_shared.m_consumeStatusEffect = _recenthealed!.StatusEffect;
+            medKit.ItemDrop.m_itemData.m_shared.m_consumeStatusEffect = _recenthealed!.StatusEffect;
 
             // add item to jotunn itemmanager
-            ItemManager.Instance.AddItem(ocastone);
+            ItemManager.Instance.AddItem(medKit);
         }
 
         /// <summary>
@@ -467,7 +467,7 @@ namespace ValheimRoleplay.Patches
             {
                 if (!p.m_seman.HaveStatusEffect(hash))
                 {
-                    p.m_seman.AddStatusEffect(hash, true, 0, 0f, (short)-1);
+                    p.m_seman.AddStatusEffect(hash, true, 0, 0f, -1);
                     if (DebugMode())
                         ValheimRoleplayLogger.LogInfo($"[VRP:Death] Applied pending SE {hash} to player {pid}");
                     applied++;
@@ -516,7 +516,7 @@ namespace ValheimRoleplay.Patches
                 if (!__instance.IsOwner()) return;
 
                 // 1) Bandage items
-                if (gv(item, "Bandage") || gv(item, "Crude Bandage"))
+                if (IsItem(item, "Bandage") || IsItem(item, "Crude Bandage"))
                 {
                     // Bandages only add an effect while Wounded is active; used without it, they
                     // are consumed with nothing added here.
@@ -527,7 +527,7 @@ namespace ValheimRoleplay.Patches
                 }
 
                 // Quality bandages give WellBandaged, which lasts three times as long as Bandaged.
-                if (gv(item, "BandageShiny") || gv(item, "Quality Bandage"))
+                if (IsItem(item, "BandageShiny") || IsItem(item, "Quality Bandage"))
                 {
                     if (__instance.m_seman.HaveStatusEffect("Wounded".GetStableHashCode()))
                     {
@@ -535,7 +535,7 @@ namespace ValheimRoleplay.Patches
                     }
                 }
                 // 2) Med-Kit / our custom item
-                if (gv(item, "MedKit") || gv(item, "Medical Kit"))
+                if (IsItem(item, "MedKit") || IsItem(item, "Medical Kit"))
                 {
                     // Removes the six death and bandage effects and counts how many were active
                     // for the debug log; for example, Wounded plus Bandaged gives 2. PVPLoss is
@@ -564,7 +564,7 @@ namespace ValheimRoleplay.Patches
 
 
             // tiny helper that handles null problems so you don't always check every time
-            internal static bool gv(ItemDrop.ItemData? it, string prefabOrDisplay) =>
+            internal static bool IsItem(ItemDrop.ItemData? it, string prefabOrDisplay) =>
                 (it?.m_dropPrefab != null && it.m_dropPrefab.name == prefabOrDisplay) ||
                 string.Equals(it?.m_shared?.m_name, prefabOrDisplay, StringComparison.Ordinal);
         }
